@@ -1,0 +1,570 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Diagnostics;
+using System.ComponentModel;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+using WMPLib;
+
+
+namespace movie2thumbpic_ver4
+{
+    public partial class custum_process2
+    {
+        public static Process myProcess1;
+        public jikkou_option_realtime ji_op;
+        public string temp_path_a;
+        public static Status_value status_value;
+        public static BackgroundWorker worker;
+        static string maisuu;
+        static int redirect_value;
+        static int invalid_count;
+        static int error_count;
+        static int loop_count;
+
+        private float rowxcol;
+        private float video_length_sec;
+        private float start_time_sec;
+        private float last_time_sec; 
+        private float video_play_length_sec;
+        private float jyousuu;
+        private float sikiiti;
+
+        
+        public int get_vider_piece_file()
+        {
+        
+            // 3 is the default result, and it is what gets returned when the play length is
+            // rejected below.
+            int getpicture_code = 3;
+            ji_op.process_result = 0;
+            redirect_value = 0;
+
+         
+           rowxcol = (float)(ji_op.jj_op_co.row * ji_op.jj_op_co.col);
+           jyousuu = ji_op.jj_op_co.bairitu;
+           sikiiti = ji_op.jj_op_co.sikiiti;
+
+           if (Regex.IsMatch(ji_op.Getvideo_movie_type(), "mpeg1") == true)
+           {
+               video_length_sec = timeTotime_sec(ji_op.Getvideo_time_length_from_directx());
+           }
+           else
+           {
+               video_length_sec = timeTotime_sec(ji_op.Getvideo_time_length());
+           }
+           start_time_sec = timeTotime_sec(ji_op.jj_op_co.start_time);
+           last_time_sec = timeTotime_sec(ji_op.jj_op_co.last_time);
+           // Play length is the total length minus the skipped start and the skipped end, all in
+           // seconds.
+           video_play_length_sec = video_length_sec - start_time_sec - last_time_sec;
+
+           // Fixed-rate mode (seek_type 1) only reports the warning and continues; the other modes
+           // stop here.
+           if (video_play_length_sec <= 0 && last_time_sec >= 0 && start_time_sec >= 0)
+           {
+               status_value.status_text = "再生時間が異常な値です。開始･終了時間の設定が間違っているかもしれません。";
+               worker.ReportProgress(0, status_value);
+               if (ji_op.jj_op_co.seek_type != 1)
+               {
+                   return getpicture_code;
+               }
+           }
+
+           myProcess1 = new Process();
+
+           myProcess1.StartInfo.FileName = ji_op.jj_op_co.ffmpeg_path;
+           myProcess1.StartInfo.UseShellExecute = false;
+           myProcess1.StartInfo.RedirectStandardInput = false;
+           myProcess1.StartInfo.RedirectStandardOutput = true;
+           myProcess1.StartInfo.RedirectStandardError = true;
+           myProcess1.StartInfo.WindowStyle = ProcessWindowStyle.Minimized;
+           myProcess1.StartInfo.CreateNoWindow = true;
+
+
+
+           switch (ji_op.jj_op_co.seek_type)
+           {
+               case 0:
+                   getpicture_code = sub_same_divide_type_with_delay();
+                   break;
+
+               case 1:
+                   getpicture_code = sub_interval_time_type();
+                   break;
+
+               case 2:
+                   // Mode 2 uses fixed-rate capture when the even spacing, play length /
+                   // (row*col), is shorter than bairitu * sikiiti, for example 60 / 20 - 5 * 1 <
+                   // 0.
+                   if ((double)video_play_length_sec / (double)rowxcol - (double)jyousuu * (double)sikiiti < 0)
+                   {
+                       getpicture_code = sub_interval_time_type();
+                   }
+                   else
+                   {
+                       getpicture_code = sub_same_divide_type_with_delay();
+                   }
+                   break;
+           }
+
+           // Each call creates a new process, so it is disposed here whatever path was taken.
+           if (myProcess1 != null) myProcess1.Dispose();
+
+           return getpicture_code;
+        }
+        
+        /// <summary>
+        /// 2 means normal end and 4 means cancelled; either of them is replaced by a decoder
+        /// warning code (5 or 6) seen during the run. Codes 5 to 7 are stored as given, and
+        /// anything else becomes 3.
+        /// </summary>
+        private int return_value(int syuuryoubasyo)
+        {
+            switch (syuuryoubasyo)
+            {
+                case 2:
+                case 4:
+                    if (redirect_value >= 5)
+                    {
+                        ji_op.process_result = (uint)redirect_value;
+                    }
+                    else
+                    {
+                        ji_op.process_result = (uint)syuuryoubasyo;
+                    }
+                    break;
+
+                case 5:
+                case 6:
+                case 7:
+                    ji_op.process_result = (uint)syuuryoubasyo;
+                    break;
+
+                default:
+                    ji_op.process_result = 3;
+                    break;
+            }
+
+            return (int)ji_op.process_result;
+            
+        }
+
+        private int sub_same_divide_type_with_delay()
+        {
+    
+
+            int result;
+
+
+            string setting_time_a = null;
+            piece_folder_manager p_management = null;
+            float moteko;
+            float moteko_delay;
+            result = 0;
+
+            float  video_O_and_capture_time_sec;
+
+
+            // A baseline below 5, so that return_value keeps the 2 or 4 it is given unless a
+            // handler raises this.
+            redirect_value = 3;
+
+             // Spacing places the first frame at the start and the last at the end, less a 0.07 s
+             // margin; for example 60 s and 5 frames gives (60 - 0.07) / 4 = 14.98 s. With only
+             // one cell the divisor is zero.
+             video_O_and_capture_time_sec = (float)(((double)video_play_length_sec - (double)0.07 ) / ((double)rowxcol - (double)1));
+            
+
+            // Handlers are attached once and reused for every restart of the same process object
+            // inside the loop.
+            myProcess1.OutputDataReceived += new DataReceivedEventHandler(ProcessOutputDataHandler);
+            myProcess1.ErrorDataReceived += new DataReceivedEventHandler(ProcessErrorDataHandler);
+
+            invalid_count = 0;
+            error_count = 0;
+            for (int i = 0; i < rowxcol; i++)
+            {
+
+                if (worker.CancellationPending)
+                {
+                    result = 4;
+                    return result;
+                }
+
+                status_value.status_text = (i + 1).ToString() + " / " + rowxcol;
+                worker.ReportProgress(0, status_value);
+
+                p_management = new piece_folder_manager(temp_path_a, false);
+
+                try
+                {
+
+                    if ((ji_op.jj_op_co.seek_type == 2) || (ji_op.jj_op_co.Isdelay == true))
+                    {
+                        // In delay mode the seek begins 4 s early, clamped to 0, and five
+                        // keyframes are written to a subfolder; one of them is then chosen by
+                        // movepicture.
+                        moteko = (float)((start_time_sec - 4) + ((float)i * video_O_and_capture_time_sec + (float)0));
+
+                        if (moteko > 0)
+                        {
+                            setting_time_a = moteko.ToString("0.000");
+                        }
+                        else
+                        {
+                            setting_time_a = "0.0";
+                        }
+
+                       
+
+                        myProcess1.StartInfo.Arguments =
+                         " -ss " + setting_time_a + " -i \"" + ji_op.fileORfolder_path + "\""
+                        +
+                        " -y -r 1 -g 5 -skip_frame nokey -vframes 5 -an " + " -s " + ji_op.Getvideo_frame_pixels() + " -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \""
+                        + p_management.Get_folder() + "\\subpie%03d.jpeg\"";
+
+                       
+
+                    }
+                    else
+                    {
+                        moteko = (float)((start_time_sec + ((float)i * video_O_and_capture_time_sec + (float)0)));
+
+                        
+
+                        // The time is rounded to three decimals and parsed back, so the value in
+                        // the file name matches the -ss argument exactly.
+                        setting_time_a = moteko.ToString("0.000");
+
+                        moteko = (float)float.Parse(setting_time_a);
+
+                        myProcess1.StartInfo.Arguments =
+                        " -ss " + setting_time_a + " -i \"" + ji_op.fileORfolder_path + "\"" + "  -y -s " + ji_op.Getvideo_frame_pixels() + " -vframes 1 -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \""
+                        + temp_path_a + @"\pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + moteko.ToString("000000.00") + ".jpeg\"";
+                    }
+
+
+                    myProcess1.Start();
+                    myProcess1.BeginOutputReadLine();
+                    myProcess1.BeginErrorReadLine();
+
+                    // Every line of output resets this counter, so loop_count > 200 means about
+                    // 100 s with no output from the converter.
+                    loop_count = 0;
+
+                    while (myProcess1.WaitForExit(500) == false)
+                    {
+                        if (worker.CancellationPending)
+                        {
+                            myProcess1.Kill(); 
+                            // The index is pushed past the end so the for loop stops once this
+                            // pass finishes.
+                            i = (int)((float)rowxcol + (float)10);
+                            this.return_value(4);
+                            break;
+                        }
+
+
+                        if (ji_op.IsautoNext)
+                        {
+                            if (invalid_count > 200)
+                            {
+                                myProcess1.Kill();
+
+                                i = (int)((float)rowxcol + (float)10);
+                                this.return_value(5);
+                                break;
+                            }
+                            else if (error_count > 200)
+                            {
+                                myProcess1.Kill();
+
+                                i = (int)((float)rowxcol + (float)10);
+                                this.return_value(6);
+                                break;
+                            }
+                            else if (loop_count > 200)
+                            {
+                                myProcess1.Kill();
+
+                                i = (int)((float)rowxcol + (float)10);
+                                this.return_value(7);
+                                break;
+                            }
+
+
+                            loop_count++;
+                        }
+                    }
+
+                    myProcess1.CancelErrorRead();
+                    myProcess1.CancelOutputRead(); 
+                    myProcess1.Close();
+
+
+                    if ((ji_op.jj_op_co.seek_type == 2) || (ji_op.jj_op_co.Isdelay == true))
+                    {
+                        // The name uses the seek time plus 5 s, matching the 4 s lead plus the
+                        // captured keyframe.
+                        moteko_delay = (float)((float.Parse(setting_time_a) + 5)); //delayが5秒後のファイル名
+                        p_management.movepicture(@"pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + moteko_delay.ToString("000000.00") + ".jpeg");
+                    }
+
+                    // The finally block disposes p_management a second time.
+                    p_management.Dispose();
+
+                   
+                }
+                finally
+                {
+                    if (p_management != null)
+                        ((IDisposable)p_management).Dispose();
+                }
+
+                
+            }
+
+
+            // Even after a break, this overwrites the code set inside the loop with 2, unless
+            // redirect_value is 5 or more.
+            result = return_value(2);
+
+            return result;
+        }
+        /// <summary>
+        /// This runs on a thread-pool thread and shares the static counters with the worker loop.
+        /// </summary>
+        private static void ProcessErrorDataHandler(object sender, DataReceivedEventArgs outLine)
+        {
+
+
+            
+            loop_count = 0;
+
+            if (!String.IsNullOrEmpty(outLine.Data))
+            {
+
+
+                if (Regex.IsMatch(outLine.Data, "Invalid and inefficient vfw-avi packed B frames detected", RegexOptions.IgnoreCase) == true)
+                {
+                    redirect_value = 5;
+                    invalid_count++;
+                    
+                    status_value.status_text2 = outLine.Data.ToString() + " ("+invalid_count+"回目)";
+                    worker.ReportProgress(0, status_value);
+                }
+                else if (Regex.IsMatch(outLine.Data, "Error while decoding stream", RegexOptions.IgnoreCase) == true)
+                {
+                    redirect_value = 6;
+                    error_count++;
+                    status_value.status_text2 = outLine.Data.ToString() + " (" + error_count + "回目)";
+
+                    worker.ReportProgress(0, status_value);
+                }
+
+            }
+        }
+        private static void ProcessErrorDataHandler_a(object sender, DataReceivedEventArgs outLine)
+        {
+
+
+            Match matchframe = null;
+            loop_count = 0;
+
+            if (!String.IsNullOrEmpty(outLine.Data))
+            {
+                // The converter's progress line is shown along with the estimated total image
+                // count.
+                matchframe = Regex.Match(outLine.Data, @"^frame=.+ fps= *\d+ ", RegexOptions.IgnoreCase);
+
+                if (matchframe.Success == true)
+                {
+                    status_value.status_text = matchframe.Value + "(/≒" + maisuu + ")";
+                        worker.ReportProgress(0, status_value);
+                }
+                else if (Regex.IsMatch(outLine.Data, @"Invalid ", RegexOptions.IgnoreCase) == true)
+                {
+                    redirect_value = 5;
+                    invalid_count++;
+
+                    status_value.status_text2 = outLine.Data.ToString() + " (" + invalid_count + "回目)";
+                    worker.ReportProgress(0, status_value);
+                }
+                else if (Regex.IsMatch(outLine.Data, "Error", RegexOptions.IgnoreCase) == true)
+                {
+                    redirect_value = 6;
+                    error_count++;
+                    status_value.status_text2 = outLine.Data.ToString() + " (" + error_count + "回目)";
+
+                    worker.ReportProgress(0, status_value);
+                }
+                
+            }
+        }
+
+
+        private static void ProcessOutputDataHandler(object sender, DataReceivedEventArgs outLine)
+        {
+           
+            loop_count = 0;
+            if (! String.IsNullOrEmpty(outLine.Data))
+            {
+                status_value.status_text3 = outLine.Data.ToString();
+                worker.ReportProgress(0, status_value);
+            }
+        }
+
+        private int sub_interval_time_type()
+        {
+            
+            int result;
+            
+            string framebairitu = null;
+            float framebairitu_value;
+            float end_time;
+            float end_time_O_string;
+            float a;
+            string setting_time_b=null;
+            string setting_time_a = null;
+
+            setting_time_b = null;
+
+            invalid_count = 0;
+            error_count = 0;
+            loop_count = 0;
+
+            if (ji_op.jj_op_co.seek_type == 2 || ji_op.jj_op_co.Isautofrequency == true)
+            {
+                // Auto mode picks a frame rate from the spacing: 0.1 fps when the spacing is at
+                // least 10 * bairitu, 10 fps when it is at most 0.1 s, and otherwise ceil(10 *
+                // bairitu / spacing) / 10, for example bairitu 2 and spacing 4 gives 0.5.
+                end_time_O_string = ((float)(video_play_length_sec / (rowxcol - (float)1)));
+                if (end_time_O_string >= 10 * jyousuu)
+                {
+                    framebairitu = "0.1";
+                }
+                else if (end_time_O_string <= 0.1)
+                {
+                    framebairitu = "10.0";
+                }
+                else
+                {
+                    a = (float)(Math.Ceiling((float)(10.0 * (float)jyousuu / (float)end_time_O_string)) / (float)10);
+                    framebairitu = a.ToString("0.00");
+                }
+            }
+            else
+            {
+                framebairitu = ji_op.intervaltime_from_fps();
+            }
+
+            if (video_play_length_sec < 0)
+            {
+                maisuu = "0 たぶん､開始･終了時間の設定が間違っています。";
+            }
+            else
+            {
+                // The estimated count is play length times rate, plus 2 as a margin.
+                a = (float)(((float)(video_play_length_sec * (float)float.Parse(framebairitu)) + 2));
+                maisuu = a.ToString("0");
+            }
+
+            setting_time_b = "";
+            // -t is added only when an end trim is set; otherwise the converter runs to the end of
+            // the file.
+            if (last_time_sec != 0)
+            {
+                end_time = video_play_length_sec;
+                setting_time_b = " -t " + end_time.ToString("0.###");
+            }
+            setting_time_a = "";
+            if (start_time_sec != 0)
+            {
+                a = start_time_sec;
+                setting_time_a = " -ss " + a.ToString("0.###");
+            }
+
+
+            end_time = start_time_sec;
+
+            // The rate times 10, written as three digits, takes the place of the "000" slot used
+            // in the per-frame names; for 0.5 fps that is "005".
+            framebairitu_value = (float)(float.Parse(framebairitu) * 10);
+            
+            // -ss comes after -i here, so the converter decodes up to the start time instead of
+            // seeking the input.
+            myProcess1.StartInfo.Arguments =
+                        " -i \"" + ji_op.fileORfolder_path + "\""
+                        +
+                        " -y "
+                        + setting_time_a + " -r " + framebairitu + setting_time_b
+                         + " -s " + ji_op.Getvideo_frame_pixels() + " -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \"" + temp_path_a
+                         + @"\pie" + ji_op.listview_item_number.ToString("D3") + @"%06d"
+                         + framebairitu_value.ToString("000")
+                         + end_time.ToString("000000.00")
+                         + ".jpeg\"";
+            
+
+
+
+            myProcess1.OutputDataReceived += new DataReceivedEventHandler(ProcessOutputDataHandler);
+            myProcess1.ErrorDataReceived += new DataReceivedEventHandler(ProcessErrorDataHandler_a);
+
+
+            myProcess1.Start();
+            myProcess1.BeginOutputReadLine();
+            myProcess1.BeginErrorReadLine();
+
+            while (myProcess1.WaitForExit(500) == false)
+            {
+                if (worker.CancellationPending)
+                {
+                    myProcess1.Kill(); 
+                    this.return_value(4);
+                    break;
+                }
+ 
+                if (ji_op.IsautoNext)
+                {
+                    if (invalid_count > 200)
+                    {
+                        myProcess1.Kill();
+
+                        this.return_value(5);
+                        break;
+                    }
+                    else if (error_count > 200)
+                    {
+                        myProcess1.Kill();
+
+                        this.return_value(6);
+                        break;
+                    }
+                    else if (loop_count > 200)
+                    {
+                        myProcess1.Kill();
+
+                        this.return_value(7);
+                        break;
+                    }
+
+                    loop_count++;
+                }
+            }
+
+
+            myProcess1.CancelErrorRead();
+            myProcess1.CancelOutputRead(); 
+            myProcess1.Close();
+
+
+            // This overwrites any code from 4 to 7 set by a break with 2, unless redirect_value is
+            // 5 or more.
+            result = return_value(2);
+
+            return result;
+        }
+
+    }
+}
