@@ -187,6 +187,17 @@ namespace movie2thumbpic_ver4
         }
 
         /// <summary>
+        /// MPEG-1 files: the player control gives the duration and frame size, stored as
+        /// "hh:mm:ss.ff" and "WxH" beside the converter's details.
+        /// </summary>
+        public void get_wmp_videoinfo(jikkou_option_realtime ji_op)
+        {
+            WMPLib.IWMPMedia media = axWindowsMediaPlayer2.newMedia(ji_op.fileORfolder_path);
+
+            ji_op.Setvedeo_info2_DX(true, TimeSpan.FromSeconds(media.duration).ToString(@"hh\:mm\:ss\.ff"), media.imageSourceWidth + "x" + media.imageSourceHeight);
+        }
+
+        /// <summary>
         /// The player control is held for the MPEG-1 lookup; the process object is reused for every
         /// call and released in Dispose.
         /// </summary>

@@ -115,6 +115,19 @@ namespace movie2thumbpic_ver4
         }
         
         /// <summary>
+        /// "hh:mm:ss.ff", as the converter prints Duration, to seconds, for example "00:01:30.50"
+        /// gives 90.5; "" and "N／A" give 0.
+        /// </summary>
+        private float timeTotime_sec(string time)
+        {
+            Match m = Regex.Match(time, @"^(\d+):(\d+):(\d+(\.\d+)?)$");
+
+            if (!m.Success) return 0;
+
+            return float.Parse(m.Groups[1].Value) * 3600 + float.Parse(m.Groups[2].Value) * 60 + float.Parse(m.Groups[3].Value);
+        }
+
+        /// <summary>
         /// 2 means normal end and 4 means cancelled; either of them is replaced by a decoder
         /// warning code (5 or 6) seen during the run. Codes 5 to 7 are stored as given, and
         /// anything else becomes 3.

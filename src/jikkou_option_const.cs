@@ -93,6 +93,8 @@ namespace movie2thumbpic_ver4
 
 			// Same rule as the background: an unset temp path becomes the program folder.
 			temp_path = currentpath(siri.temp_path, "");;
+			Istempfolderkeep = siri.Istempfolderkeep;
+			savefolder_path = siri.savefolder_path;
 
 			row = siri.row;
 			col = siri.col;
@@ -109,6 +111,8 @@ namespace movie2thumbpic_ver4
 			padding_size = siri.padding_size;
 			margin_size = siri.margin_size;
 
+			start_time = siri.start_time;
+			last_time = siri.last_time;
 			seek_type = siri.seek_type;
 
 			Isdelay = siri.Isdelay;
@@ -145,6 +149,9 @@ namespace movie2thumbpic_ver4
 			bottom_font_size = siri.bottom_font_size;
 			bottom_font_color = siri.bottom_font_color;
 			bottom_font_style = siri.bottom_font_style;
+
+			syosiki = siri.syosiki;
+			aspectratio_combo_index = siri.aspectratio_combo_index;
 
 			bairitu = siri.bairitu;
 			sikiiti = siri.sikiiti;

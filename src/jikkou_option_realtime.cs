@@ -7,9 +7,6 @@ using System.Text.RegularExpressions;
 using System.Security.Cryptography;
 using System.Xml.Serialization;
 
-using Microsoft.DirectX;
-using Microsoft.DirectX.AudioVideoPlayback;
-
 using System.Drawing.Drawing2D;
 using WMPLib;
 

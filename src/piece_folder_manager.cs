@@ -33,6 +33,30 @@ namespace movie2thumbpic_ver4
             return ret;
         }
 
+        /// <summary>
+        /// The first call makes a new folder, the prefix plus a unique part, inside temp_path_base;
+        /// later calls return the same folder.
+        /// </summary>
+        public string Get_folder(string prefix)
+        {
+            if (temp_path_a == "")
+            {
+                temp_path_a = Path.Combine(temp_path_base, prefix + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(temp_path_a);
+            }
+
+            return temp_path_a;
+        }
+
+        //一時フォルダを中身ごと消す、既に無ければ何もしない
+        public void jw()
+        {
+            if (!Istempfolderkeep && Directory.Exists(temp_path_a))
+            {
+                Directory.Delete(temp_path_a, true);
+            }
+        }
+
         public string temp_path_a;
         private string temp_path_base;
 
