@@ -83,18 +83,20 @@ namespace movie2thumbpic_ver4
             // "Duration: N/A" and other non-time values from matching.
             matchObject_Duration1  = Regex.Match(myString, @"(?<=Duration: *)\d\d:\d\d:\d\d.\d\d(?=[^,]*,)");
             // Group 1 is the codec text, groups 2 and 3 are width and height; the trailing
-            // non-digit stops the height from running into a following number.
-            matchObject   =  Regex.Match(myString, @"Stream[^:]+: *Video: *([^,]+),[^,]+, *(\d+)x(\d+)[^\d]");
+            // non-digit stops the height from running into a following number. The stream prefix
+            // fits "#0.0" and "#0:0[0x1](und)", and the field before the size may hold commas
+            // inside its parentheses, as in "yuv420p(tv, bt709, progressive)".
+            matchObject   =  Regex.Match(myString, @"Stream #\d+[.:]\d+[^:]*: *Video: *([^,]+),[^,(]+(?:\([^)]*\))?, *(\d+)x(\d+)[^\d]");
             // PAR and DAR are matched only inside the first video stream line, before its next
             // comma.
-            matchwidth_par = Regex.Match(myString, @"Stream[^:]+: *Video: *[^,]+,[^,]+,[^,]+PAR *(\d+):(\d+)[^,]*,");
-            matchwidth_dar = Regex.Match(myString, @"Stream[^:]+: *Video: *[^,]+,[^,]+,[^,]+DAR *(\d+):(\d+)[^,]*,");
+            matchwidth_par = Regex.Match(myString, @"Stream #\d+[.:]\d+[^:]*: *Video: *[^,]+,[^,(]+(?:\([^)]*\))?,[^,]+PAR *(\d+):(\d+)[^,]*,");
+            matchwidth_dar = Regex.Match(myString, @"Stream #\d+[.:]\d+[^:]*: *Video: *[^,]+,[^,(]+(?:\([^)]*\))?,[^,]+DAR *(\d+):(\d+)[^,]*,");
            
 
             matchAnalyze = Regex.Match(myString, @"max_analyze_duration reached");
             matchbitrate1 = Regex.Match(myString, @"Duration:.+, *bitrate: *(\d+) *kb/s");
-            matchbitrate2 = Regex.Match(myString, @"Stream[^:]+: *Video:.+, *(\d+) *kb/s");
-            matchbitrate3 = Regex.Match(myString, @"Stream[^:]+: *Audio:.+, *(\d+) *kb/s");
+            matchbitrate2 = Regex.Match(myString, @"Stream #\d+[.:]\d+[^:]*: *Video:.+, *(\d+) *kb/s");
+            matchbitrate3 = Regex.Match(myString, @"Stream #\d+[.:]\d+[^:]*: *Audio:.+, *(\d+) *kb/s");
 
             bitrate = "";
             // Each bitrate that is missing counts as zero, so the ratio below uses only the parts

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.ComponentModel;
@@ -232,10 +233,10 @@ namespace movie2thumbpic_ver4
                        
 
                         myProcess1.StartInfo.Arguments =
-                         " -ss " + setting_time_a + " -i \"" + ji_op.fileORfolder_path + "\""
+                         " -ss " + setting_time_a + " -skip_frame nokey -i \"" + ji_op.fileORfolder_path + "\""
                         +
-                        " -y -r 1 -g 5 -skip_frame nokey -vframes 5 -an " + " -s " + ji_op.Getvideo_frame_pixels() + " -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \""
-                        + p_management.Get_folder() + "\\subpie%03d.jpeg\"";
+                        " -y -r 1 -g 5 -vframes 5 -an " + " -s " + ji_op.Getvideo_frame_pixels() + " -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \""
+                        + p_management.Get_folder() + Path.DirectorySeparatorChar + "subpie%03d.jpeg\"";
 
                        
 
@@ -254,7 +255,7 @@ namespace movie2thumbpic_ver4
 
                         myProcess1.StartInfo.Arguments =
                         " -ss " + setting_time_a + " -i \"" + ji_op.fileORfolder_path + "\"" + "  -y -s " + ji_op.Getvideo_frame_pixels() + " -vframes 1 -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \""
-                        + temp_path_a + @"\pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + moteko.ToString("000000.00") + ".jpeg\"";
+                        + temp_path_a + Path.DirectorySeparatorChar + "pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + moteko.ToString("000000.00") + ".jpeg\"";
                     }
 
 
@@ -469,7 +470,8 @@ namespace movie2thumbpic_ver4
             }
             else
             {
-                framebairitu = ji_op.intervaltime_from_fps();
+                // intervaltime_from_fps gives the interval in seconds; -r takes its rate.
+                framebairitu = (1 / float.Parse(ji_op.intervaltime_from_fps())).ToString("0.##");
             }
 
             if (video_play_length_sec < 0)
@@ -513,7 +515,7 @@ namespace movie2thumbpic_ver4
                         " -y "
                         + setting_time_a + " -r " + framebairitu + setting_time_b
                          + " -s " + ji_op.Getvideo_frame_pixels() + " -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \"" + temp_path_a
-                         + @"\pie" + ji_op.listview_item_number.ToString("D3") + @"%06d"
+                         + Path.DirectorySeparatorChar + "pie" + ji_op.listview_item_number.ToString("D3") + @"%06d"
                          + framebairitu_value.ToString("000")
                          + end_time.ToString("000000.00")
                          + ".jpeg\"";

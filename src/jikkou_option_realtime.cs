@@ -605,6 +605,8 @@ namespace movie2thumbpic_ver4
 
             mizonokakuteifile = File.Create(M + E);
             mizonokakuteifile.Close();
+
+            save_absolute_filename = M + E;
         }
 
         /// <summary>
