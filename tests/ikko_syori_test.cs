@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Xml.Serialization;
 using Xunit;
@@ -42,12 +41,12 @@ namespace movie2thumbpic_ver4.tests
         }
 
         [Theory]
-        [InlineData("saved.png", "saved.png")]
-        [InlineData("saved.bmp", "saved.bmp")]
-        [InlineData("saved.gif", "saved.gif")]
-        [InlineData("saved.jpeg", "saved.jpeg")]
-        [InlineData("saved", "saved.jpg")]
-        public void folder_with_file_info_gets_its_saved_name_back_in_the_format_of_its_extension(string saved, string written)
+        [InlineData("saved.png", "saved.png", "Png")]
+        [InlineData("saved.bmp", "saved.bmp", "Bmp")]
+        [InlineData("saved.gif", "saved.gif", "Gif")]
+        [InlineData("saved.jpeg", "saved.jpeg", "Jpeg")]
+        [InlineData("saved", "saved.jpg", "Jpeg")]
+        public void folder_with_file_info_gets_its_saved_name_back_in_the_format_of_its_extension(string saved, string written, string format)
         {
             string folder = sozai.folder();
             sozai.images(folder, 3);
@@ -67,7 +66,7 @@ namespace movie2thumbpic_ver4.tests
             using (Image sheet = Image.FromFile(sozai.result(form)))
             {
                 Assert.Equal(new Size(225, 195), sheet.Size);
-                Assert.Equal(new ImageFormatConverter().ConvertToString(written.EndsWith("png") ? ImageFormat.Png : written.EndsWith("bmp") ? ImageFormat.Bmp : written.EndsWith("gif") ? ImageFormat.Gif : ImageFormat.Jpeg), new ImageFormatConverter().ConvertToString(sheet.RawFormat));
+                Assert.Equal(format, new ImageFormatConverter().ConvertToString(sheet.RawFormat));
             }
         }
 
@@ -110,12 +109,12 @@ namespace movie2thumbpic_ver4.tests
 
             form.ikko_syori(0, video);
 
-            ListViewItem_texts(form, duration, type, "320x240", "1.3333");
+            row_texts(form, duration, type, "320x240", "1.3333");
             if (ratio != null) Assert.Equal(ratio, form.listView1.Items[0].SubItems[5].Text);
             Assert.True(File.Exists(sozai.result(form)));
         }
 
-        private static void ListViewItem_texts(Form1 form, params string[] texts)
+        private static void row_texts(Form1 form, params string[] texts)
         {
             for (int i = 0; i < texts.Length; i++) Assert.Equal(texts[i], form.listView1.Items[0].SubItems[i + 1].Text);
         }
