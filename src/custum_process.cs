@@ -148,9 +148,13 @@ namespace movie2thumbpic_ver4
                 }
                 else if (matchwidth_par.Success == true)
                 {
-                    // When neither ratio matches, dar_value keeps its value from the previous
-                    // call, which is 0 on a new instance.
                     dar_value = (double.Parse(matchObject.Groups[2].Value) * double.Parse(matchwidth_par.Groups[1].Value)) / (double.Parse(matchObject.Groups[3].Value) * double.Parse(matchwidth_par.Groups[2].Value));
+                }
+                else
+                {
+                    // When neither ratio matches, dar_value is 0, as on a new instance, and not
+                    // the previous file's value.
+                    dar_value = 0;
                 }
 
                 copy_temp = matchObject.Groups[1].Value;

@@ -186,8 +186,8 @@ namespace movie2thumbpic_ver4
 
              // Spacing places the first frame at the start and the last at the end, less a 0.07 s
              // margin; for example 60 s and 5 frames gives (60 - 0.07) / 4 = 14.98 s. With only
-             // one cell the divisor is zero.
-             video_O_and_capture_time_sec = (float)(((double)video_play_length_sec - (double)0.07 ) / ((double)rowxcol - (double)1));
+             // one cell the divisor is kept at 1, and that frame is taken at the start.
+             video_O_and_capture_time_sec = (float)(((double)video_play_length_sec - (double)0.07 ) / ((double)Math.Max(rowxcol, 2) - (double)1));
             
 
             // Handlers are attached once and reused for every restart of the same process object
@@ -340,9 +340,10 @@ namespace movie2thumbpic_ver4
             }
 
 
-            // Even after a break, this overwrites the code set inside the loop with 2, unless
-            // redirect_value is 5 or more.
-            result = return_value(2);
+            // A break has already stored its code (4 to 7); only a run that went to the end stores
+            // 2, or 5 or 6 when redirect_value is 5 or more.
+            if (ji_op.process_result == 0) result = return_value(2);
+            else result = (int)ji_op.process_result;
 
             return result;
         }
@@ -574,9 +575,10 @@ namespace movie2thumbpic_ver4
             myProcess1.Close();
 
 
-            // This overwrites any code from 4 to 7 set by a break with 2, unless redirect_value is
-            // 5 or more.
-            result = return_value(2);
+            // A break has already stored its code (4 to 7); only a run that went to the end stores
+            // 2, or 5 or 6 when redirect_value is 5 or more.
+            if (ji_op.process_result == 0) result = return_value(2);
+            else result = (int)ji_op.process_result;
 
             return result;
         }

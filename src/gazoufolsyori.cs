@@ -266,9 +266,14 @@ namespace movie2thumbpic_ver4
 
             serializer = new XmlSerializer(type);
             fs = new FileStream(xmlfilepath, FileMode.Open);
-            m_caption_text = (caption_text)serializer.Deserialize(fs);
-
-            fs.Close();
+            try
+            {
+                m_caption_text = (caption_text)serializer.Deserialize(fs);
+            }
+            finally
+            {
+                fs.Close();
+            }
 
             using (fs as IDisposable)
             using (serializer as IDisposable) { };

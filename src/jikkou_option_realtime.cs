@@ -35,7 +35,8 @@ namespace movie2thumbpic_ver4
         public bool Isinfo_mode;//サムネール作成後
 
         /// <summary>
-        /// The caller assigns and reads this; the code shown never sets it.
+        /// The capture's result code: custum_process2 sets it to 0 when a capture starts, and its
+        /// return_value stores the code from 2 to 7.
         /// </summary>
         public uint process_result;
 
@@ -250,8 +251,8 @@ namespace movie2thumbpic_ver4
             if (rp.ismatch_fntb("\\$HSHA1"))
                 rp.replace_fntb("\\$HSHA1", Getfile_hash_sha1());
 
-            rp.replace_fntb("\\$D", video_time_length);
-            rp.replace_fntb("\\$WH", video_frame_pixels);
+            rp.replace_fntb("\\$D", Getvideo_time_length());
+            rp.replace_fntb("\\$WH", Getvideo_frame_pixels());
 
             rp.replace_fntb("\\$E", ext);
             rp.replace_fntb("\\$P", Getfile_parent_folname());
@@ -469,14 +470,21 @@ namespace movie2thumbpic_ver4
                 fs = new FileStream(fileORfolder_path, FileMode.Open, FileAccess.Read);
                 SHA1 sha1 = SHA1.Create();
 
-                hashValue = sha1.ComputeHash(fs);
+                try
+                {
+                    hashValue = sha1.ComputeHash(fs);
+                }
+                finally
+                {
+                    fs.Close();
+                    sha1.Clear();
+                }
 
                 sb = new StringBuilder();
                 for (i = 0; i < hashValue.Length; i++)
                 {
                     sb.Append(hashValue[i].ToString("X2"));
                 }
-                fs.Close();
 
                 using (fs as IDisposable) { };
 
@@ -507,15 +515,21 @@ namespace movie2thumbpic_ver4
                 fs = new FileStream(fileORfolder_path, FileMode.Open, FileAccess.Read);
                 MD5 md5 = MD5.Create();
 
-                hashValue = md5.ComputeHash(fs);
+                try
+                {
+                    hashValue = md5.ComputeHash(fs);
+                }
+                finally
+                {
+                    fs.Close();
+                    md5.Clear();
+                }
 
                 sb = new StringBuilder();
                 for (i = 0; i < hashValue.Length; i++)
                 {
                     sb.Append(hashValue[i].ToString("X2"));
                 }
-
-                fs.Close();
 
                 using (fs as IDisposable) { };
 

@@ -145,6 +145,24 @@ namespace movie2thumbpic_ver4.tests
         }
 
         [Fact]
+        public void one_cell_sheet_takes_its_frame_at_the_start()
+        {
+            string folder = sozai.folder("a.avi");
+            Form1 form = sozai.window(Path.Combine(folder, "a.avi"));
+            form.setting.row = 1;
+            form.setting.col = 1;
+            form.setting.Istempfolderkeep = true;
+
+            form.ikko_syori(0, Path.Combine(folder, "a.avi"));
+
+            using (Image sheet = Image.FromFile(sozai.result(form)))
+            {
+                Assert.Equal(new Size(120, 135), sheet.Size);
+            }
+            Assert.Equal(new string[] { "pie000000001000000000.00.jpeg" }, Directory.GetFiles(Directory.GetDirectories(folder)[0], "pie*.jpeg").Select(Path.GetFileName).ToArray());
+        }
+
+        [Fact]
         public void mpeg1_video_takes_its_length_from_the_player_stand_in()
         {
             string video = Path.Combine(sozai.folder("m.mpg"), "m.mpg");

@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace movie2thumbpic_ver4.tests
@@ -52,6 +54,28 @@ namespace movie2thumbpic_ver4.tests
         public void time_text_comes_from_the_frame_name(string name, string text)
         {
             Assert.Equal(text, gazoufolsyori.jikan_text(name));
+        }
+
+        // A FIFO that nothing writes keeps the converter waiting until the cancel kills it.
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void cancel_while_the_converter_runs_returns_the_cancel_code(int seek_type)
+        {
+            string folder = sozai.folder();
+            string stalled = Path.Combine(folder, "stalled.avi");
+            Process.Start("mkfifo", "\"" + stalled + "\"").WaitForExit();
+            Form1 form = sozai.window(stalled);
+            form.setting.seek_type = seek_type;
+            jikkou_option_realtime ji_op = new jikkou_option_realtime(new jikkou_option_const(form.setting));
+            ji_op.fileORfolder_path = stalled;
+            ji_op.Setvedeo_info(true, "00:00:20.00", "mpeg4", "320x240", "1.3333", "");
+            custum_process2 cp2 = new custum_process2();
+            cp2.ji_op = ji_op;
+            cp2.temp_path_a = folder;
+            Task.Delay(1000).ContinueWith(t => form.backgroundWorker1.CancelAsync());
+
+            Assert.Equal(4, cp2.get_vider_piece_file());
         }
 
         [Theory]
