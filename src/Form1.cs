@@ -129,7 +129,7 @@ namespace movie2thumbpic_ver4
                         cp2 = new custum_process2();
                         cp2.ji_op = ji_op;
                         cp2.temp_path_a = p_management.Get_folder();
-                        code = cp2.get_vider_piece_file();
+                        code = cp2.get_video_piece_file();
 
                         if (backgroundWorker1.CancellationPending) return false;
 

@@ -166,13 +166,13 @@ namespace movie2thumbpic_ver4
                 {
                     Isfiletype_video = true;
                     IsDuration_video = true;
-                    ji_op.Setvedeo_info(true, matchObject_Duration1.Groups[0].Value.ToString(), video_type_name, matchObject.Groups[2].Value + "x" + matchObject.Groups[3].Value, dar_value.ToString("0.####"), bitrate);
+                    ji_op.Setvideo_info(true, matchObject_Duration1.Groups[0].Value.ToString(), video_type_name, matchObject.Groups[2].Value + "x" + matchObject.Groups[3].Value, dar_value.ToString("0.####"), bitrate);
                 }
                 else
                 {
                     Isfiletype_video = true;
                     IsDuration_video = false;
-                    ji_op.Setvedeo_info(true, "N／A", video_type_name, matchObject.Groups[2].Value + "x" + matchObject.Groups[3].Value, dar_value.ToString("0.####"), bitrate);
+                    ji_op.Setvideo_info(true, "N／A", video_type_name, matchObject.Groups[2].Value + "x" + matchObject.Groups[3].Value, dar_value.ToString("0.####"), bitrate);
                 }
                 
 
@@ -188,7 +188,7 @@ namespace movie2thumbpic_ver4
             {
                 Isfiletype_video = false;
                 IsDuration_video = false;
-                ji_op.Setvedeo_info(true, "", "", "", "", "");
+                ji_op.Setvideo_info(true, "", "", "", "", "");
             }
         }
 
@@ -200,7 +200,7 @@ namespace movie2thumbpic_ver4
         {
             WMPLib.IWMPMedia media = axWindowsMediaPlayer2.newMedia(ji_op.fileORfolder_path);
 
-            ji_op.Setvedeo_info2_DX(true, TimeSpan.FromSeconds(media.duration).ToString(@"hh\:mm\:ss\.ff"), media.imageSourceWidth + "x" + media.imageSourceHeight);
+            ji_op.Setvideo_info_from_directx(true, TimeSpan.FromSeconds(media.duration).ToString(@"hh\:mm\:ss\.ff"), media.imageSourceWidth + "x" + media.imageSourceHeight);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace movie2thumbpic_ver4
         private float sikiiti;
 
         
-        public int get_vider_piece_file()
+        public int get_video_piece_file()
         {
         
             // 3 is the default result, and it is what gets returned when the play length is
@@ -380,7 +380,7 @@ namespace movie2thumbpic_ver4
 
             }
         }
-        private static void ProcessErrorDataHandler_a(object sender, DataReceivedEventArgs outLine)
+        private static void ProcessErrorDataHandler_interval(object sender, DataReceivedEventArgs outLine)
         {
 
 
@@ -525,7 +525,7 @@ namespace movie2thumbpic_ver4
 
 
             myProcess1.OutputDataReceived += new DataReceivedEventHandler(ProcessOutputDataHandler);
-            myProcess1.ErrorDataReceived += new DataReceivedEventHandler(ProcessErrorDataHandler_a);
+            myProcess1.ErrorDataReceived += new DataReceivedEventHandler(ProcessErrorDataHandler_interval);
 
 
             myProcess1.Start();

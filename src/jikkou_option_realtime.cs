@@ -45,7 +45,7 @@ namespace movie2thumbpic_ver4
         public string tempfolder_path_own;
 
         /// <summary>
-        /// Written only through Setvedeo_info. Getvideo_time_length, Getvideo_movie_type and
+        /// Written only through Setvideo_info. Getvideo_time_length, Getvideo_movie_type and
         /// Getvideo_frame_pixels throw until that call passes true.
         /// </summary>
         private bool be_able_use_video_info;// field of video_info
@@ -436,7 +436,7 @@ namespace movie2thumbpic_ver4
 
         // 各クラスの初期化２種
         // video_info関係
-        public void Setvedeo_info(bool b1, string s1, string s2, string s3, string s4, string s5)
+        public void Setvideo_info(bool b1, string s1, string s2, string s3, string s4, string s5)
         {
             be_able_use_video_info = b1;
             video_time_length = s1;
@@ -446,7 +446,7 @@ namespace movie2thumbpic_ver4
             video_t_l_rate = s5;
         }
 
-        public void Setvedeo_info2_DX(bool b1, string s1, string s2)
+        public void Setvideo_info_from_directx(bool b1, string s1, string s2)
         {
             be_able_use_video_info_from_directx = b1;
             video_time_length_from_directx = s1;

@@ -7,7 +7,8 @@ namespace movie2thumbpic_ver4
     public partial class piece_folder_manager : IDisposable
     {
         /// <summary>
-        /// fol_keepORnot sets whether the temp folder is kept; Dispose runs the cleanup through jw.
+        /// fol_keepORnot sets whether the temp folder is kept; Dispose runs the cleanup through
+        /// delete_folder.
         /// </summary>
         public piece_folder_manager(string fol_path, bool fol_keepORnot)
         {
@@ -49,7 +50,7 @@ namespace movie2thumbpic_ver4
         }
 
         //一時フォルダを中身ごと消す、既に無ければ何もしない
-        public void jw()
+        public void delete_folder()
         {
             if (!Istempfolderkeep && Directory.Exists(temp_path_a))
             {
@@ -84,7 +85,7 @@ namespace movie2thumbpic_ver4
         {
             if (e)
             {
-                jw();
+                delete_folder();
             }
         }
 

@@ -69,13 +69,13 @@ namespace movie2thumbpic_ver4.tests
             form.setting.seek_type = seek_type;
             jikkou_option_realtime ji_op = new jikkou_option_realtime(new jikkou_option_const(form.setting));
             ji_op.fileORfolder_path = stalled;
-            ji_op.Setvedeo_info(true, "00:00:20.00", "mpeg4", "320x240", "1.3333", "");
+            ji_op.Setvideo_info(true, "00:00:20.00", "mpeg4", "320x240", "1.3333", "");
             custum_process2 cp2 = new custum_process2();
             cp2.ji_op = ji_op;
             cp2.temp_path_a = folder;
             Task.Delay(1000).ContinueWith(t => form.backgroundWorker1.CancelAsync());
 
-            Assert.Equal(4, cp2.get_vider_piece_file());
+            Assert.Equal(4, cp2.get_video_piece_file());
         }
 
         [Theory]
