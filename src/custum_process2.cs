@@ -42,7 +42,7 @@ namespace movie2thumbpic_ver4
             redirect_value = 0;
 
          
-           rowxcol = (float)(ji_op.jj_op_co.row * ji_op.jj_op_co.col);
+           rowxcol = ji_op.jj_op_co.row * ji_op.jj_op_co.col;
            jyousuu = ji_op.jj_op_co.bairitu;
            sikiiti = ji_op.jj_op_co.sikiiti;
 
@@ -98,7 +98,7 @@ namespace movie2thumbpic_ver4
                    // Mode 2 uses fixed-rate capture when the even spacing, play length /
                    // (row*col), is shorter than bairitu * sikiiti, for example 60 / 20 - 5 * 1 <
                    // 0.
-                   if ((double)video_play_length_sec / (double)rowxcol - (double)jyousuu * (double)sikiiti < 0)
+                   if ((double)video_play_length_sec / rowxcol - (double)jyousuu * sikiiti < 0)
                    {
                        getpicture_code = sub_interval_time_type();
                    }
@@ -173,11 +173,11 @@ namespace movie2thumbpic_ver4
 
             string setting_time_a = null;
             piece_folder_manager p_management = null;
-            float moteko;
-            float moteko_delay;
+            float capture_time_sec;
+            float capture_time_delay_sec;
             result = 0;
 
-            float  video_O_and_capture_time_sec;
+            float capture_interval_sec;
 
 
             // A baseline below 5, so that return_value keeps the 2 or 4 it is given unless a
@@ -187,7 +187,7 @@ namespace movie2thumbpic_ver4
              // Spacing places the first frame at the start and the last at the end, less a 0.07 s
              // margin; for example 60 s and 5 frames gives (60 - 0.07) / 4 = 14.98 s. With only
              // one cell the divisor is kept at 1, and that frame is taken at the start.
-             video_O_and_capture_time_sec = (float)(((double)video_play_length_sec - (double)0.07 ) / ((double)Math.Max(rowxcol, 2) - (double)1));
+             capture_interval_sec = (float)((video_play_length_sec - 0.07) / (Math.Max(rowxcol, 2) - 1));
             
 
             // Handlers are attached once and reused for every restart of the same process object
@@ -219,11 +219,11 @@ namespace movie2thumbpic_ver4
                         // In delay mode the seek begins 4 s early, clamped to 0, and five
                         // keyframes are written to a subfolder; one of them is then chosen by
                         // movepicture.
-                        moteko = (float)((start_time_sec - 4) + ((float)i * video_O_and_capture_time_sec + (float)0));
+                        capture_time_sec = start_time_sec - 4 + i * capture_interval_sec;
 
-                        if (moteko > 0)
+                        if (capture_time_sec > 0)
                         {
-                            setting_time_a = moteko.ToString("0.000");
+                            setting_time_a = capture_time_sec.ToString("0.000");
                         }
                         else
                         {
@@ -243,19 +243,19 @@ namespace movie2thumbpic_ver4
                     }
                     else
                     {
-                        moteko = (float)((start_time_sec + ((float)i * video_O_and_capture_time_sec + (float)0)));
+                        capture_time_sec = start_time_sec + i * capture_interval_sec;
 
                         
 
                         // The time is rounded to three decimals and parsed back, so the value in
                         // the file name matches the -ss argument exactly.
-                        setting_time_a = moteko.ToString("0.000");
+                        setting_time_a = capture_time_sec.ToString("0.000");
 
-                        moteko = (float)float.Parse(setting_time_a);
+                        capture_time_sec = float.Parse(setting_time_a);
 
                         myProcess1.StartInfo.Arguments =
                         " -ss " + setting_time_a + " -i \"" + ji_op.fileORfolder_path + "\"" + "  -y -s " + ji_op.Getvideo_frame_pixels() + " -vframes 1 -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \""
-                        + temp_path_a + Path.DirectorySeparatorChar + "pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + moteko.ToString("000000.00") + ".jpeg\"";
+                        + temp_path_a + Path.DirectorySeparatorChar + "pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + capture_time_sec.ToString("000000.00") + ".jpeg\"";
                     }
 
 
@@ -274,7 +274,7 @@ namespace movie2thumbpic_ver4
                             myProcess1.Kill(); 
                             // The index is pushed past the end so the for loop stops once this
                             // pass finishes.
-                            i = (int)((float)rowxcol + (float)10);
+                            i = (int)rowxcol + 10;
                             this.return_value(4);
                             break;
                         }
@@ -286,7 +286,7 @@ namespace movie2thumbpic_ver4
                             {
                                 myProcess1.Kill();
 
-                                i = (int)((float)rowxcol + (float)10);
+                                i = (int)rowxcol + 10;
                                 this.return_value(5);
                                 break;
                             }
@@ -294,7 +294,7 @@ namespace movie2thumbpic_ver4
                             {
                                 myProcess1.Kill();
 
-                                i = (int)((float)rowxcol + (float)10);
+                                i = (int)rowxcol + 10;
                                 this.return_value(6);
                                 break;
                             }
@@ -302,7 +302,7 @@ namespace movie2thumbpic_ver4
                             {
                                 myProcess1.Kill();
 
-                                i = (int)((float)rowxcol + (float)10);
+                                i = (int)rowxcol + 10;
                                 this.return_value(7);
                                 break;
                             }
@@ -321,8 +321,8 @@ namespace movie2thumbpic_ver4
                     {
                         // The name uses the seek time plus 5 s, matching the 4 s lead plus the
                         // captured keyframe.
-                        moteko_delay = (float)((float.Parse(setting_time_a) + 5)); //delayが5秒後のファイル名
-                        p_management.movepicture(@"pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + moteko_delay.ToString("000000.00") + ".jpeg");
+                        capture_time_delay_sec = float.Parse(setting_time_a) + 5; //delayが5秒後のファイル名
+                        p_management.movepicture(@"pie" + ji_op.listview_item_number.ToString("D3") + (i + 1).ToString("D6") + "000" + capture_time_delay_sec.ToString("000000.00") + ".jpeg");
                     }
 
                     // The finally block disposes p_management a second time.
@@ -366,14 +366,14 @@ namespace movie2thumbpic_ver4
                     redirect_value = 5;
                     invalid_count++;
                     
-                    status_value.status_text2 = outLine.Data.ToString() + " ("+invalid_count+"回目)";
+                    status_value.status_text2 = outLine.Data + " ("+invalid_count+"回目)";
                     worker.ReportProgress(0, status_value);
                 }
                 else if (Regex.IsMatch(outLine.Data, "Error while decoding stream", RegexOptions.IgnoreCase) == true)
                 {
                     redirect_value = 6;
                     error_count++;
-                    status_value.status_text2 = outLine.Data.ToString() + " (" + error_count + "回目)";
+                    status_value.status_text2 = outLine.Data + " (" + error_count + "回目)";
 
                     worker.ReportProgress(0, status_value);
                 }
@@ -403,14 +403,14 @@ namespace movie2thumbpic_ver4
                     redirect_value = 5;
                     invalid_count++;
 
-                    status_value.status_text2 = outLine.Data.ToString() + " (" + invalid_count + "回目)";
+                    status_value.status_text2 = outLine.Data + " (" + invalid_count + "回目)";
                     worker.ReportProgress(0, status_value);
                 }
                 else if (Regex.IsMatch(outLine.Data, "Error", RegexOptions.IgnoreCase) == true)
                 {
                     redirect_value = 6;
                     error_count++;
-                    status_value.status_text2 = outLine.Data.ToString() + " (" + error_count + "回目)";
+                    status_value.status_text2 = outLine.Data + " (" + error_count + "回目)";
 
                     worker.ReportProgress(0, status_value);
                 }
@@ -425,7 +425,7 @@ namespace movie2thumbpic_ver4
             loop_count = 0;
             if (! String.IsNullOrEmpty(outLine.Data))
             {
-                status_value.status_text3 = outLine.Data.ToString();
+                status_value.status_text3 = outLine.Data;
                 worker.ReportProgress(0, status_value);
             }
         }
@@ -437,8 +437,7 @@ namespace movie2thumbpic_ver4
             
             string framebairitu = null;
             float framebairitu_value;
-            float end_time;
-            float end_time_O_string;
+            float capture_interval_sec;
             float a;
             string setting_time_b=null;
             string setting_time_a = null;
@@ -454,18 +453,18 @@ namespace movie2thumbpic_ver4
                 // Auto mode picks a frame rate from the spacing: 0.1 fps when the spacing is at
                 // least 10 * bairitu, 10 fps when it is at most 0.1 s, and otherwise ceil(10 *
                 // bairitu / spacing) / 10, for example bairitu 2 and spacing 4 gives 0.5.
-                end_time_O_string = ((float)(video_play_length_sec / (rowxcol - (float)1)));
-                if (end_time_O_string >= 10 * jyousuu)
+                capture_interval_sec = video_play_length_sec / (rowxcol - 1);
+                if (capture_interval_sec >= 10 * jyousuu)
                 {
                     framebairitu = "0.1";
                 }
-                else if (end_time_O_string <= 0.1)
+                else if (capture_interval_sec <= 0.1)
                 {
                     framebairitu = "10.0";
                 }
                 else
                 {
-                    a = (float)(Math.Ceiling((float)(10.0 * (float)jyousuu / (float)end_time_O_string)) / (float)10);
+                    a = (float)(Math.Ceiling((float)(10.0 * jyousuu / capture_interval_sec)) / 10);
                     framebairitu = a.ToString("0.00");
                 }
             }
@@ -482,7 +481,7 @@ namespace movie2thumbpic_ver4
             else
             {
                 // The estimated count is play length times rate, plus 2 as a margin.
-                a = (float)(((float)(video_play_length_sec * (float)float.Parse(framebairitu)) + 2));
+                a = video_play_length_sec * float.Parse(framebairitu) + 2;
                 maisuu = a.ToString("0");
             }
 
@@ -491,22 +490,18 @@ namespace movie2thumbpic_ver4
             // the file.
             if (last_time_sec != 0)
             {
-                end_time = video_play_length_sec;
-                setting_time_b = " -t " + end_time.ToString("0.###");
+                setting_time_b = " -t " + video_play_length_sec.ToString("0.###");
             }
             setting_time_a = "";
             if (start_time_sec != 0)
             {
-                a = start_time_sec;
-                setting_time_a = " -ss " + a.ToString("0.###");
+                setting_time_a = " -ss " + start_time_sec.ToString("0.###");
             }
 
 
-            end_time = start_time_sec;
-
             // The rate times 10, written as three digits, takes the place of the "000" slot used
             // in the per-frame names; for 0.5 fps that is "005".
-            framebairitu_value = (float)(float.Parse(framebairitu) * 10);
+            framebairitu_value = float.Parse(framebairitu) * 10;
             
             // -ss comes after -i here, so the converter decodes up to the start time instead of
             // seeking the input.
@@ -518,7 +513,7 @@ namespace movie2thumbpic_ver4
                          + " -s " + ji_op.Getvideo_frame_pixels() + " -f image2 -vcodec mjpeg -qscale 1 -qmin 1 -qmax 1 \"" + temp_path_a
                          + Path.DirectorySeparatorChar + "pie" + ji_op.listview_item_number.ToString("D3") + @"%06d"
                          + framebairitu_value.ToString("000")
-                         + end_time.ToString("000000.00")
+                         + start_time_sec.ToString("000000.00")
                          + ".jpeg\"";
             
 
