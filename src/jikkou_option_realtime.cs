@@ -94,7 +94,6 @@ namespace movie2thumbpic_ver4
 
             be_able_use_syosiki_caption = false;
             be_able_use_syosiki_filename = false;
-            be_able_use_syosiki_caption = false;
             be_able_use_hash_sha1 = false;
             be_able_use_hash_md5 = false;
             be_able_use_file_info = false;
@@ -326,10 +325,6 @@ namespace movie2thumbpic_ver4
             serializer.Serialize(fs, m_caption_text);
 
             fs.Close();
-
-            using (fs)
-            using (serializer as IDisposable)
-            using (m_caption_text as IDisposable) { };
         }
 
         // return文字列系
@@ -338,8 +333,7 @@ namespace movie2thumbpic_ver4
             if (!be_able_use_syosiki_filename)
                 throw new Exception("none syosikiname");
 
-            string itemname = save_absolute_filename;
-            return itemname;
+            return save_absolute_filename;
         }
 
         public string Getsyosiked_filename()
@@ -347,9 +341,7 @@ namespace movie2thumbpic_ver4
             if (!be_able_use_syosiki_filename)
                 throw new Exception("none syosiked_filename");
 
-            string itemname = syosiked_filename;
-
-            return itemname;
+            return syosiked_filename;
         }
 
         public string Getsyosiked_top_caption_text()
@@ -357,9 +349,7 @@ namespace movie2thumbpic_ver4
             if (!be_able_use_syosiki_caption)
                 throw new Exception("none syosiked_top_caption_text");
 
-            string itemname = syosiked_top_caption_text;
-
-            return itemname;
+            return syosiked_top_caption_text;
         }
 
         public string Getsyosiked_bottom_caption_text()
@@ -367,9 +357,7 @@ namespace movie2thumbpic_ver4
             if (!be_able_use_syosiki_caption)
                 throw new Exception("none syosiked_bottom_caption_text");
 
-            string itemname = syosiked_bottom_caption_text;
-
-            return itemname;
+            return syosiked_bottom_caption_text;
         }
 
         public string Getvideo_time_length()
@@ -486,8 +474,6 @@ namespace movie2thumbpic_ver4
                     sb.Append(hashValue[i].ToString("X2"));
                 }
 
-                using (fs as IDisposable) { };
-
                 file_hash_sha1 = sb.ToString().ToLower();
             }
             else
@@ -531,8 +517,6 @@ namespace movie2thumbpic_ver4
                     sb.Append(hashValue[i].ToString("X2"));
                 }
 
-                using (fs as IDisposable) { };
-
                 file_hash_md5 = sb.ToString().ToLower();
             }
             else
@@ -559,8 +543,7 @@ namespace movie2thumbpic_ver4
             {
                 fi = new FileInfo(fileORfolder_path);
 
-                long contents = fi.Length;
-                file_size = contents.ToString();
+                file_size = fi.Length.ToString();
             }
             else
             {
@@ -689,18 +672,15 @@ namespace movie2thumbpic_ver4
 
             public string return_name()
             {
-                string it = filename;
-                return it;
+                return filename;
             }
             public string return_top_cap()
             {
-                string it = top_cap;
-                return it;
+                return top_cap;
             }
             public string return_bot_cap()
             {
-                string it = bot_cap;
-                return it;
+                return bot_cap;
             }
 
             public rep(string input_filename,string input_top_cap,string input_bot_cap)
