@@ -225,9 +225,6 @@ namespace movie2thumbpic_ver4
                     unit(foldername);
                 }
 
-                //配列格納の開放
-                using (garray as IDisposable) { };
-                
                 return piecenuber;// 画像の枚数を返す
             }
             return 0;
@@ -235,15 +232,12 @@ namespace movie2thumbpic_ver4
 
         public string thumbpath()// functoriとのやり取りに使っている
         {
-            string tmp = thumb_path_str;
-
-            return tmp;
+            return thumb_path_str;
         }
 
         private FontStyle intTofontstyle(int inputint)
         {
-            FontStyle ch = (FontStyle)inputint;
-            return ch;
+            return (FontStyle)inputint;
         }
 
         /// <summary>
@@ -275,9 +269,6 @@ namespace movie2thumbpic_ver4
                 fs.Close();
             }
 
-            using (fs as IDisposable)
-            using (serializer as IDisposable) { };
-
             save_absolute_filename = m_caption_text.absolute_filename;
 
             if (!double.TryParse(m_caption_text.display_aspect_ratio, out display_aspect_ratio_d)) { display_aspect_ratio_d = 0; }
@@ -304,8 +295,6 @@ namespace movie2thumbpic_ver4
 
             bottom_font_color = m_caption_text.bottom_font_color;
             bottom_font_style = m_caption_text.bottom_font_style;
-
-            using (m_caption_text as IDisposable) { };
         }
     }
 }

@@ -92,7 +92,7 @@ namespace movie2thumbpic_ver4
 			Isbackgraoundfit = siri.Isbackgraoundfit;
 
 			// Same rule as the background: an unset temp path becomes the program folder.
-			temp_path = currentpath(siri.temp_path, "");;
+			temp_path = currentpath(siri.temp_path, "");
 			Istempfolderkeep = siri.Istempfolderkeep;
 			savefolder_path = siri.savefolder_path;
 

@@ -28,10 +28,7 @@ namespace movie2thumbpic_ver4
 
         public string Get_folder()
         {
-            string ret;
-            ret = Get_folder("");
-
-            return ret;
+            return Get_folder("");
         }
 
         /// <summary>
