@@ -30,9 +30,9 @@ namespace movie2thumbpic_ver4
             matchwidth_par  = null;
             matchwidth_dar= null;
 
-            int bitrate_double; 
-            int video_bitrate_double;
-            int audio_bitrate_double;
+            int bitrate_kbps; 
+            int video_bitrate_kbps;
+            int audio_bitrate_kbps;
             Match matchAnalyze;
             Match matchbitrate1;
             Match matchbitrate2;
@@ -103,36 +103,36 @@ namespace movie2thumbpic_ver4
             // that were found.
             if (matchbitrate1.Success == true)
             {
-                bitrate_double = int.Parse(matchbitrate1.Groups[1].Value);
+                bitrate_kbps = int.Parse(matchbitrate1.Groups[1].Value);
             }
             else
             {
-                bitrate_double = 0;
+                bitrate_kbps = 0;
             }
 
             if (matchbitrate2.Success == true)
             {
-                video_bitrate_double = int.Parse(matchbitrate2.Groups[1].Value);
+                video_bitrate_kbps = int.Parse(matchbitrate2.Groups[1].Value);
             }
             else
             {
-                video_bitrate_double = 0;
+                video_bitrate_kbps = 0;
             }
 
             if (matchbitrate3.Success == true)
             {
-                audio_bitrate_double = int.Parse(matchbitrate3.Groups[1].Value);
+                audio_bitrate_kbps = int.Parse(matchbitrate3.Groups[1].Value);
             }
             else
             {
-                audio_bitrate_double = 0;
+                audio_bitrate_kbps = 0;
             }
 
             // Overall bitrate divided by video plus audio bitrate, for example 1200 / (1000 + 192)
             // gives "1.0067"; left empty when neither stream reports a bitrate.
-            if (video_bitrate_double + audio_bitrate_double != 0)
+            if (video_bitrate_kbps + audio_bitrate_kbps != 0)
             {
-                double a = 1.0 * bitrate_double / ((double)video_bitrate_double +  (double)audio_bitrate_double);
+                double a = 1.0 * bitrate_kbps / (video_bitrate_kbps + audio_bitrate_kbps);
                 bitrate += a.ToString("0.####");
             }
 
@@ -166,7 +166,7 @@ namespace movie2thumbpic_ver4
                 {
                     Isfiletype_video = true;
                     IsDuration_video = true;
-                    ji_op.Setvideo_info(true, matchObject_Duration1.Groups[0].Value.ToString(), video_type_name, matchObject.Groups[2].Value + "x" + matchObject.Groups[3].Value, dar_value.ToString("0.####"), bitrate);
+                    ji_op.Setvideo_info(true, matchObject_Duration1.Groups[0].Value, video_type_name, matchObject.Groups[2].Value + "x" + matchObject.Groups[3].Value, dar_value.ToString("0.####"), bitrate);
                 }
                 else
                 {
