@@ -165,7 +165,6 @@ namespace movie2thumbpic_ver4
         //置換文字列の置き換え関連：(非)統合済
         public void to_syosikied_filename()
         {
-            bool IsOnce = true;
             string text = null;
             string namewithoutext;
             string ext;
@@ -186,15 +185,15 @@ namespace movie2thumbpic_ver4
             // A match is checked first so the file is only read for size or hash when the template
             // uses that code.
             mc1 = Regex.Match(jj_op_co.syosiki, "\\$S");
-            if (mc1.Success == IsOnce)
+            if (mc1.Success)
                 text = Regex.Replace(text, "\\$S", Getfile_size());
 
             mc2 = Regex.Match(jj_op_co.syosiki, "\\$HMD5");
-            if (mc2.Success == IsOnce)
+            if (mc2.Success)
                 text = Regex.Replace(text, "\\$HMD5", Getfile_hash_md5());
 
             mc3 = Regex.Match(jj_op_co.syosiki, "\\$HSHA1");
-            if (mc3.Success == IsOnce)
+            if (mc3.Success)
                 text = Regex.Replace(text, "\\$HSHA1", Getfile_hash_sha1());
 
             text = Regex.Replace(text, "\\$D", Getvideo_time_length(), RegexOptions.Multiline);

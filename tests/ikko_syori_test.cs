@@ -7,7 +7,7 @@ using Xunit;
 namespace movie2thumbpic_ver4.tests
 {
     /// <summary>
-    /// Each job through the window's per-row method.
+    /// Each kind of input through the window's per-row method.
     /// </summary>
     public class ikko_syori_test : IClassFixture<sozai>
     {
