@@ -131,10 +131,13 @@ namespace movie2thumbpic_ver4
         /// <summary>
         /// 2 means normal end and 4 means cancelled; either of them is replaced by a decoder
         /// warning code (5 or 6) seen during the run. Codes 5 to 7 are stored as given, and
-        /// anything else becomes 3.
+        /// anything else becomes 3. A code that a break has already stored (4 to 7) is kept at the
+        /// end of the run.
         /// </summary>
         private int return_value(int syuuryoubasyo)
         {
+            if (syuuryoubasyo == 2 && ji_op.process_result != 0) return (int)ji_op.process_result;
+
             switch (syuuryoubasyo)
             {
                 case 2:
@@ -340,10 +343,7 @@ namespace movie2thumbpic_ver4
             }
 
 
-            // A break has already stored its code (4 to 7); only a run that went to the end stores
-            // 2, or 5 or 6 when redirect_value is 5 or more.
-            if (ji_op.process_result == 0) result = return_value(2);
-            else result = (int)ji_op.process_result;
+            result = return_value(2);
 
             return result;
         }
@@ -570,10 +570,7 @@ namespace movie2thumbpic_ver4
             myProcess1.Close();
 
 
-            // A break has already stored its code (4 to 7); only a run that went to the end stores
-            // 2, or 5 or 6 when redirect_value is 5 or more.
-            if (ji_op.process_result == 0) result = return_value(2);
-            else result = (int)ji_op.process_result;
+            result = return_value(2);
 
             return result;
         }
